@@ -166,7 +166,7 @@ namespace talnoza.SE.ERP.Backend.Contabilidad
             bool succ = false;
             string Base = "";
             string successMessage = "Se relacionó la cuenta " + pk_contable + " a los departamentos " + pk_departamentos;
-            string errorMessageDB = "Error al relacionar la cuenta contable con los rubros, base de datos.";
+            string errorMessageDB = "Error al relacionar la cuenta contable con los departamentos, base de datos.";
             string errorMessageServerConnection = "Error al conectar al servidor de asignación de cuentas contables a departamentos, revise las propiedades del plugin.";
 
             //GUID variables

@@ -114,7 +114,7 @@ namespace talnoza.SE.ERP.Backend.Contabilidad
                     string payload = JsonSerializer.Serialize(connection_details, options);
 
                     //Envio de datos al servidor.
-                    HttpResponseMessage response = SendHttpRequest(HttpMethod.Post, uriServer + "Connection_Detail", payload, out string error, log);
+                    using HttpResponseMessage response = SendHttpRequest(HttpMethod.Post, uriServer + "Connection_Detail", payload, out string error, log);
 
                     //Publish the report
                     log.publish();
@@ -226,7 +226,7 @@ namespace talnoza.SE.ERP.Backend.Contabilidad
                     string payload = JsonSerializer.Serialize(connection_details, options);
 
                     //Envio de datos al servidor.
-                    HttpResponseMessage response = SendHttpRequest(HttpMethod.Post, uriServer + "Connection_Detail", payload, out string error, log);
+                    using HttpResponseMessage response = SendHttpRequest(HttpMethod.Post, uriServer + "Connection_Detail", payload, out string error, log);
 
                     //Publish the report
                     log.publish();

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using System.Net.Http.Headers;
 
 using talnoza.Devkron;
 using System.Text.Json;
-using System.Runtime.InteropServices.ComTypes;
 
 namespace talnoza.SE.ERP.Backend.Contabilidad
 {

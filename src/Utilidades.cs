@@ -132,8 +132,8 @@ namespace talnoza.SE.ERP.Backend.Contabilidad
 
                 //Add error detail
                 KeyValuePair<string, JsonElement> detail = new KeyValuePair<string, JsonElement>("RESULT", JsonDocument.Parse("{ " +
-                    "  \"Fila\": " + 0.ToString() + ", " +
-                    "  \"Evento\": " + (1).ToString() + ", " +
+                    "  \"Fila\": 0, " +
+                    "  \"Evento\": 1, " +
                     "  \"Colores\": \"Rojo\"," +
                     "  \"Valor\": " + JsonSerializer.Serialize(e.Message) +
                     "} ").RootElement);
@@ -244,8 +244,8 @@ namespace talnoza.SE.ERP.Backend.Contabilidad
 
                 //Add error detail
                 KeyValuePair<string, JsonElement> detail = new KeyValuePair<string, JsonElement>("RESULT", JsonDocument.Parse("{ " +
-                    "  \"Fila\": " + 0.ToString() + ", " +
-                    "  \"Evento\": " + (1).ToString() + ", " +
+                    "  \"Fila\": 0, " +
+                    "  \"Evento\": 1, " +
                     "  \"Colores\": \"Rojo\"," +
                     "  \"Valor\": " + JsonSerializer.Serialize(e.Message) +
                     "} ").RootElement);
